@@ -1,0 +1,41 @@
+using Xamarin.Essentials;
+
+namespace MasterApp.ViewModels
+{
+    /// <summary>
+    /// Preferences are stored as "True"/"False" strings, so a missing key makes bool.Parse throw.
+    /// </summary>
+    internal class PreferencesViewModel : BaseViewModel
+    {
+        public bool TesteSMS
+        {
+            get => bool.Parse(Preferences.Get("TesteSMS", null, "MasterAppPreferences"));
+            set
+            {
+                if (TesteSMS == value)
+                    return;
+                Preferences.Set("TesteSMS", value.ToString(), "MasterAppPreferences");
+                OnPropertyChanged("TesteSMS");
+            }
+        }
+        public bool ModoTeste
+        {
+            get => bool.Parse(Preferences.Get("ModoTeste", null, "MasterAppPreferences"));
+            set
+            {
+                if (ModoTeste == value)
+                    return;
+                Preferences.Set("ModoTeste", value.ToString(), "MasterAppPreferences");
+                // Switching test mode changes which plans are shown, so the cached detail pages
+                // are discarded.
+                App.PlanoEquipaDetailPages.Clear();
+                OnPropertyChanged("ModoTeste");
+            }
+        }
+
+        public PreferencesViewModel()
+        {
+            Title = "Preferências";
+        }
+    }
+}
