@@ -92,9 +92,11 @@ namespace MasterApp.Data
                                 planoEquipa.StreetMarketings.Add(psm);
                             }
                             planoEquipa.ModoTeste = false;
-                            // UpdatePlanoEquipa also writes the relinked PlanoEquipaSM rows, which
-                            // saves their new PlanoEquipaId.
-                            UpdatePlanoEquipa(planoEquipa);
+                            // CreationDate only comes with step 2, so the plan's row cannot be
+                            // written whole yet: ModoTeste is set alone, then the relinked
+                            // PlanoEquipaSM rows are saved with their new PlanoEquipaId.
+                            database.Execute("UPDATE PlanoEquipa SET ModoTeste = ? WHERE Id = ?", planoEquipa.ModoTeste, planoEquipa.Id);
+                            database.UpdateAll(planoEquipa.StreetMarketings);
                         }
 
                         // Change Server requests ObjectId to new Id's of a PlanoEquipa instead of a PlanoEquipaSM

@@ -1,12 +1,5 @@
 namespace MasterApp.Model
 {
-    /// <summary>
-    /// Menu entries, of which Browse is currently the only one.
-    /// </summary>
-    public enum MenuItemType
-    {
-        Browse
-    }
     public class HomeMenuItem
     {
         public MenuItemType Id { get; set; }

@@ -6,6 +6,7 @@ using Plugin.Messaging;
 using Xamarin.Forms;
 using MasterAppLib.Models;
 using MasterApp.Model;
+using MasterApp.Data;
 using System.Diagnostics;
 using MasterAppLib.Model;
 using Xamarin.Essentials;

@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using MasterApp.Data;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MasterApp.Droid.Data.DatabaseConnection_Droid))]
+
 namespace MasterApp.Droid.Data
 {
     public class DatabaseConnection_Droid : IDatabaseConnection
