@@ -1,10 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using MasterApp.ViewModels;
 using MasterApp.Views;
+using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xunit;
+using ZXing;
+using ZXing.Net.Mobile.Forms;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -16,7 +22,7 @@ namespace MasterApp.Tests
     /// </summary>
     public static class Phone
     {
-        public static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "MasterApp.Tests." + Guid.NewGuid());
+        public static readonly string DataFolder = NewFolder();
         static readonly StringWriter console = new StringWriter();
         static readonly Lazy<App> app = new Lazy<App>(() =>
         {
@@ -29,8 +35,11 @@ namespace MasterApp.Tests
         public static MainPage MainPage => (MainPage)App.MainPage;
         /// <summary>What the app wrote on the console since it started: debug output and alerts.</summary>
         public static string Console => console.ToString();
+        public static IList<KeyValuePair<string, string>> Outbox => Plugin.Messaging.CrossMessaging.Current.SmsMessenger.Outbox;
 
-        /// <summary>The page the user sees, back at the plans list when Home was called.</summary>
+        public static string NewFolder() => Path.Combine(Path.GetTempPath(), "MasterApp.Tests." + Guid.NewGuid());
+
+        /// <summary>The page the user sees.</summary>
         public static Page Shown
         {
             get
@@ -40,8 +49,13 @@ namespace MasterApp.Tests
             }
         }
 
+        /// <summary>
+        /// Back to the plans list. The app's timers then run on their own, as on the phone, and
+        /// the test does not wait for them.
+        /// </summary>
         public static PlanosEquipaPage Home()
         {
+            SynchronizationContext.SetSynchronizationContext(null);
             _ = App;
             while (App.NavigationProxy.ModalStack.Count > 0)
                 App.NavigationProxy.PopModalAsync().Wait();
@@ -50,18 +64,68 @@ namespace MasterApp.Tests
             return (PlanosEquipaPage)Shown;
         }
 
+        /// <summary>Reads a QR code from the plans list, as the camera would.</summary>
+        public static void Scan(string text)
+        {
+            ((IMenuItemController)Home().ToolbarItems.Single()).Activate();
+            ((ZXingScannerPage)Shown).Decoded(new Result(text, null, null, BarcodeFormat.QR_CODE));
+        }
+
+        public static string QRCode(string credencial, string more = "") =>
+            "M-PE:16:{\"Nome\":\"Plano " + credencial + "\",\"Credencial\":\"" + credencial +
+            "\",\"SNEEstado\":\"NaoIniciado\",\"SNEMoradasEstado\":\"NaoFeito\",\"StreetMarketings\":[{\"Credencial\":\"SM" +
+            credencial + "\",\"SMEstado\":\"NaoIniciado\"}]" + more + "}";
+
+        /// <summary>A new plan, read from its QR code; its page is shown.</summary>
+        public static PlanoEquipaDetailPage NewPlan(string more = "")
+        {
+            Scan(QRCode(Guid.NewGuid().ToString("N").Substring(0, 8), more));
+            return (PlanoEquipaDetailPage)Shown;
+        }
+
+        /// <summary>Pulls the plans list to refresh it and opens the plan, as a tap on it.</summary>
+        public static PlanoEquipaDetailPage Open(string credencial)
+        {
+            var home = Home();
+            All<RefreshView>(home).First().SetValueFromRenderer(RefreshView.IsRefreshingProperty, true);
+            var list = All<SfListView>(home).First(l => l.DataSource.DisplayItems.Cast<PlanoEquipaDetailViewModel>().Any(p => p.Credencial == credencial));
+            list.SelectedItem = list.DataSource.DisplayItems.Cast<PlanoEquipaDetailViewModel>().Single(p => p.Credencial == credencial);
+            return (PlanoEquipaDetailPage)Shown;
+        }
+
         public static IEnumerable<T> All<T>(Element root) where T : Element =>
             root.LogicalChildren.SelectMany(All<T>).Prepend(root).OfType<T>();
-
-        public static T Named<T>(Element root, string name) where T : Element =>
-            All<T>(root).Single(e => e.FindByName(name) is T);
 
         static bool Visible(Element element) =>
             element == null || element is Page || (element is VisualElement v && v.IsVisible && Visible(element.Parent));
 
-        /// <summary>The buttons of the page that the user can see, by their text.</summary>
-        public static IEnumerable<Button> Buttons(Page page) => All<Button>(page).Where(Visible);
+        /// <summary>The texts of the buttons that the user sees on the page.</summary>
+        public static string[] Buttons(Page page) => All<Button>(page).Where(Visible).Select(b => b.Text).ToArray();
 
-        public static void Click(Page page, string text) => Buttons(page).Single(b => b.Text == text).SendClicked();
+        public static void Click(Page page, string text) => All<Button>(page).Where(Visible).Single(b => b.Text == text).SendClicked();
+
+        /// <summary>What the action wrote on the console.</summary>
+        public static string Output(Action action)
+        {
+            int start = Console.Length;
+            action();
+            return Console.Substring(start);
+        }
+
+        /// <summary>Runs AndroidHost, the phone, in its own process on the data folder.</summary>
+        public static string Run(string dataFolder, string input = "")
+        {
+            var host = Process.Start(new ProcessStartInfo("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "AndroidHost.dll"), dataFolder })
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            });
+            host.StandardInput.Write(input);
+            host.StandardInput.Close();
+            string output = host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+            Assert.Equal(0, host.ExitCode);
+            return output;
+        }
     }
 }
