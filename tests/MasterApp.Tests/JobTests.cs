@@ -12,7 +12,6 @@ using MasterApp.Views;
 using MasterAppLib.Model;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Push;
-using SQLite;
 using Syncfusion.ListView.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -54,7 +53,7 @@ namespace MasterApp.Tests
             Assert.Equal(22, prefs["AppID"].Length);
             Assert.Equal("900000001;900000002", prefs["NumerosProvedorSMS"]);
             Assert.Equal(("0", "False", "False"), (prefs["NumSerieNumerosProvedorSMS"], prefs["TesteSMS"], prefs["ModoTeste"]));
-            using (var db = new SQLiteConnection(Path.Combine(folder, "MasterApp.db3")))
+            using (var db = Phone.Database(folder))
             {
                 Assert.Equal(3, db.ExecuteScalar<int>("pragma user_version"));
                 db.Insert(new PlanoEquipa { Credencial = "OLD", SNEDataUltInicio = DateTime.Now.AddMonths(-3) });
@@ -64,30 +63,23 @@ namespace MasterApp.Tests
             Phone.Run(folder);
             Assert.Equal(prefs["AppID"], PrefsIn(folder)["AppID"]);
             Assert.Equal("True", PrefsIn(folder)["ModoTeste"]);
-            using (var db = new SQLiteConnection(Path.Combine(folder, "MasterApp.db3")))
+            using (var db = Phone.Database(folder))
                 Assert.Equal(0, db.Table<PlanoEquipa>().Count());
         }
 
         [Fact]
         public void Job02_StartOnAVersion1DatabaseUpgradesItAndRelinksChildrenAndRequests()
         {
-            string folder = Phone.NewFolder();
-            Directory.CreateDirectory(folder);
-            using (var db = new SQLiteConnection(Path.Combine(folder, "MasterApp.db3")))
+            string folder = Phone.OldDatabase("PlanoEquipaID", db =>
             {
-                db.Execute("CREATE TABLE PlanoEquipa (Id INTEGER PRIMARY KEY AUTOINCREMENT, PlanoEquipaID INTEGER, Nome VARCHAR, Credencial VARCHAR, " +
-                    "PlanoEquipaFeito INTEGER, SNEDataUltInicio BIGINT, SNEEstado INTEGER, SNEMoradasEstado INTEGER)");
-                db.CreateTable<PlanoEquipaSM>();
-                db.CreateTable<ServerRequest>();
-                db.CreateTable<MasterAppLib.Models.SMSRequest>();
                 db.Execute("INSERT INTO PlanoEquipa (PlanoEquipaID, Nome, Credencial, SNEDataUltInicio, SNEEstado) VALUES (70, 'A', 'CA', ?, 2), (50, 'B', 'CB', 0, 1)", DateTime.Now.Ticks);
                 db.InsertAll(new[] { new PlanoEquipaSM { Credencial = "SMA", PlanoEquipaId = 70 }, new PlanoEquipaSM { Credencial = "SMB", PlanoEquipaId = 50 } });
                 db.Insert(new ServerRequest { ObjectId = 70, Command = "SP", Data = "CA" });
-            }
+            });
 
             Phone.Run(folder);
 
-            using (var db = new SQLiteConnection(Path.Combine(folder, "MasterApp.db3")))
+            using (var db = Phone.Database(folder))
             {
                 Assert.Equal(3, db.ExecuteScalar<int>("pragma user_version"));
                 var plans = db.Table<PlanoEquipa>().Where(p => !p.ModoTeste).OrderBy(p => p.Id).ToList();

@@ -4,7 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using MasterApp.Model;
 using MasterApp.ViewModels;
+using MasterAppLib.Models;
+using SQLite;
 using MasterApp.Views;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
@@ -110,6 +113,28 @@ namespace MasterApp.Tests
             int start = Console.Length;
             action();
             return Console.Substring(start);
+        }
+
+        public static SQLiteConnection Database(string folder) => new SQLiteConnection(Path.Combine(folder, "MasterApp.db3"));
+
+        /// <summary>
+        /// A data folder with the database of an older version: PlanoEquipa has the given column
+        /// (PlanoEquipaID in version 1, ModoTeste in version 2) and no CreationDate.
+        /// </summary>
+        public static string OldDatabase(string column, Action<SQLiteConnection> fill)
+        {
+            string folder = NewFolder();
+            Directory.CreateDirectory(folder);
+            using (var db = Database(folder))
+            {
+                db.Execute("CREATE TABLE PlanoEquipa (Id INTEGER PRIMARY KEY AUTOINCREMENT, " + column + " INTEGER, Nome VARCHAR, Credencial VARCHAR, " +
+                    "PlanoEquipaFeito INTEGER, SNEDataUltInicio BIGINT, SNEEstado INTEGER, SNEMoradasEstado INTEGER)");
+                db.CreateTable<PlanoEquipaSM>();
+                db.CreateTable<ServerRequest>();
+                db.CreateTable<SMSRequest>();
+                fill(db);
+            }
+            return folder;
         }
 
         /// <summary>Runs AndroidHost, the phone, in its own process on the data folder.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using MasterApp.Data;
 using MasterApp.Model;
@@ -10,7 +9,6 @@ using MasterAppLib.Models;
 using MasterAppLib.Services;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
-using SQLite;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -215,22 +213,15 @@ namespace MasterApp.Tests
         [Fact]
         public void AVersion2DatabaseIsUpgradedKeepingItsTestModePlans()
         {
-            string folder = Phone.NewFolder();
-            Directory.CreateDirectory(folder);
-            using (var db = new SQLiteConnection(Path.Combine(folder, "MasterApp.db3")))
+            string folder = Phone.OldDatabase("ModoTeste", db =>
             {
-                db.Execute("CREATE TABLE PlanoEquipa (Id INTEGER PRIMARY KEY AUTOINCREMENT, ModoTeste INTEGER, Nome VARCHAR, Credencial VARCHAR, " +
-                    "PlanoEquipaFeito INTEGER, SNEDataUltInicio BIGINT, SNEEstado INTEGER, SNEMoradasEstado INTEGER)");
-                db.CreateTable<PlanoEquipaSM>();
-                db.CreateTable<ServerRequest>();
-                db.CreateTable<SMSRequest>();
                 db.Execute("INSERT INTO PlanoEquipa (ModoTeste, Nome, Credencial, SNEDataUltInicio) VALUES (1, 'T', 'CT', 0)");
                 db.Execute("PRAGMA user_version = 2");
-            }
+            });
 
             Phone.Run(folder);
 
-            using (var db = new SQLiteConnection(Path.Combine(folder, "MasterApp.db3")))
+            using (var db = Phone.Database(folder))
             {
                 Assert.Equal(3, db.ExecuteScalar<int>("pragma user_version"));
                 var plano = db.Table<PlanoEquipa>().Single();

@@ -43,7 +43,6 @@ namespace MasterAppLib.Models
         /// </summary>
         public static string GetMessageForCommand(string command, string data)
         {
-            string[] parts = data.Split(' ', 2);
             switch (command)
             {
                 case "SI": return "INICIAR SECTOR " + data;
@@ -53,7 +52,9 @@ namespace MasterAppLib.Models
                 case "MI": return "INICIAR STREET MARKETING " + data;
                 case "MP": return "PARAR STREET MARKETING " + data;
                 case "MT": return "TERMINAR STREET MARKETING " + data;
-                case "PO": return "ENVIAR OBSERVAÇÕES " + parts[0] + ": " + (parts.Length > 1 ? parts[1] : "");
+                case "PO":
+                    string[] parts = data.Split(' ', 2);
+                    return "ENVIAR OBSERVAÇÕES " + parts[0] + ": " + parts[1];
                 default: return command + " " + data;
             }
         }
