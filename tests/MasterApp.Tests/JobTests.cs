@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using MasterApp.Data;
@@ -23,8 +22,6 @@ namespace MasterApp.Tests
     /// <summary>One test for each job of the app, as a user does it.</summary>
     public class JobTests
     {
-        static string Pref(string key) => Preferences.Get(key, null, App.SHARED_NAME);
-
         static Dictionary<string, string> PrefsIn(string folder) =>
             XElement.Load(Path.Combine(folder, "MasterAppPreferences.xml")).Elements().ToDictionary(e => (string)e.Attribute("name"), e => e.Value);
 
@@ -36,8 +33,6 @@ namespace MasterApp.Tests
 
         static string[] Listed(PlanosEquipaPage page, string list) =>
             ((SfListView)page.FindByName(list)).DataSource.DisplayItems.Cast<PlanoEquipaDetailViewModel>().Select(p => p.Credencial).ToArray();
-
-        static int SmsId(string sms) => JsonDocument.Parse(sms).RootElement.GetProperty("Id").GetInt32();
 
         [Fact]
         public async Task Job01_StartCreatesTheDatabaseAndDefaultsOnceShowsThePlansAndStartsAppCenter()
@@ -128,7 +123,7 @@ namespace MasterApp.Tests
         [Fact]
         public void Job05_AQRCodeAddsAPlanWithItsStreetMarketingsOnce()
         {
-            string numeros = Pref("NumerosProvedorSMS"), serie = Pref("NumSerieNumerosProvedorSMS");
+            string numeros = Phone.Pref("NumerosProvedorSMS"), serie = Phone.Pref("NumSerieNumerosProvedorSMS");
             try
             {
                 string credencial = Guid.NewGuid().ToString("N");
@@ -137,7 +132,7 @@ namespace MasterApp.Tests
                 var page = Assert.IsType<PlanoEquipaDetailPage>(Phone.Shown);
                 Assert.Equal(("Plano " + credencial, credencial), (page.Title, page.viewModel.Credencial));
                 Assert.Equal("SM" + credencial, DataStore.GetPlanoEquipaByCredencial(credencial, false).StreetMarketings.Single().Credencial);
-                Assert.Equal("910000001;910000002", Pref("NumerosProvedorSMS"));
+                Assert.Equal("910000001;910000002", Phone.Pref("NumerosProvedorSMS"));
 
                 Phone.Scan(Phone.QRCode(credencial));
                 Assert.Same(page, Phone.Shown);
@@ -217,7 +212,7 @@ namespace MasterApp.Tests
             Assert.StartsWith("Ainda não recebemos a resposta.", page.viewModel.TextLabelStatus);
             Phone.Click(page, "Enviar novo SMS");
             Assert.Equal("900000002", Phone.Outbox.Last().Key);
-            Assert.Equal(SmsId(sms.Value) + 1, SmsId(Phone.Outbox.Last().Value));
+            Assert.Equal(Phone.SmsId(sms.Value) + 1, Phone.SmsId(Phone.Outbox.Last().Value));
 
             Wait(121);
             Assert.Empty(Phone.Buttons(page));
@@ -233,7 +228,7 @@ namespace MasterApp.Tests
             int planoId = page.viewModel.PlanoEquipaID;
             Phone.Click(page, "INICIAR STREET MARKETING");
             Phone.Click(page, "Enviar SMS");
-            int smsId = SmsId(Phone.Outbox.Last().Value);
+            int smsId = Phone.SmsId(Phone.Outbox.Last().Value);
 
             AndroidHost.Phone.ReceiveSms("{\"SMSRequestId\":" + smsId + ",\"CurrentAppVersion\":16,\"ResultCode\":200,\"PlanoEquipaFeito\":true," +
                 "\"SNEEstado\":\"Terminado\",\"SNEDataUltInicio\":\"" + DateTime.Now.ToString("s") + "\",\"SNEMoradasEstado\":\"Feito\"," +
@@ -260,7 +255,7 @@ namespace MasterApp.Tests
             {
                 switches[0].IsToggled = true;
                 switches[1].IsToggled = true;
-                Assert.Equal(("True", "True"), (Pref("TesteSMS"), Pref("ModoTeste")));
+                Assert.Equal(("True", "True"), (Phone.Pref("TesteSMS"), Phone.Pref("ModoTeste")));
                 var home = Phone.Home();
                 Assert.Equal(new[] { credencial }, Listed(home, "planosEmCurso"));
                 Assert.Empty(Listed(home, "planosFeitos"));
@@ -271,7 +266,7 @@ namespace MasterApp.Tests
                 switches[0].IsToggled = false;
                 switches[1].IsToggled = false;
             }
-            Assert.Equal(("False", "False"), (Pref("TesteSMS"), Pref("ModoTeste")));
+            Assert.Equal(("False", "False"), (Phone.Pref("TesteSMS"), Phone.Pref("ModoTeste")));
             Assert.DoesNotContain(credencial, Listed(Phone.Home(), "planosEmCurso"));
         }
 

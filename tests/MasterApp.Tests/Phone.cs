@@ -40,6 +40,11 @@ namespace MasterApp.Tests
         public static string Console => console.ToString();
         public static IList<KeyValuePair<string, string>> Outbox => Plugin.Messaging.CrossMessaging.Current.SmsMessenger.Outbox;
 
+        public static string Pref(string key) => Xamarin.Essentials.Preferences.Get(key, null, App.SHARED_NAME);
+
+        /// <summary>The Id of the SMS request that an SMS sent carries, which the reply quotes.</summary>
+        public static int SmsId(string sms) => System.Text.Json.JsonDocument.Parse(sms).RootElement.GetProperty("Id").GetInt32();
+
         public static string NewFolder() => Path.Combine(Path.GetTempPath(), "MasterApp.Tests." + Guid.NewGuid());
 
         /// <summary>The page the user sees.</summary>

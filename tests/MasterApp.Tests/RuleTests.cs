@@ -18,8 +18,6 @@ namespace MasterApp.Tests
     /// <summary>The rules that the jobs rest on.</summary>
     public class RuleTests
     {
-        static string Pref(string key) => Preferences.Get(key, null, App.SHARED_NAME);
-
         static PlanoEquipaDetailPage Prepared(string command)
         {
             var page = Phone.NewPlan();
@@ -95,9 +93,9 @@ namespace MasterApp.Tests
             }
             Assert.Equal(planos, DataStore.GetPlanosEquipa().Count());
 
-            string numeros = Pref("NumerosProvedorSMS");
-            Phone.Scan(Phone.QRCode(Guid.NewGuid().ToString("N"), ",\"NumeroSerieNumerosSMS\":\"" + Pref("NumSerieNumerosProvedorSMS") + "\",\"NumerosSMS\":\"910000009\""));
-            Assert.Equal(numeros, Pref("NumerosProvedorSMS"));
+            string numeros = Phone.Pref("NumerosProvedorSMS");
+            Phone.Scan(Phone.QRCode(Guid.NewGuid().ToString("N"), ",\"NumeroSerieNumerosSMS\":\"" + Phone.Pref("NumSerieNumerosProvedorSMS") + "\",\"NumerosSMS\":\"910000009\""));
+            Assert.Equal(numeros, Phone.Pref("NumerosProvedorSMS"));
         }
 
         [Fact]
@@ -116,7 +114,7 @@ namespace MasterApp.Tests
             }
             Assert.Equal("Clique em enviar SMS para enviar esta ordem.\nERRO: Dê à App permissão para enviar SMS.", page.viewModel.TextLabelStatus);
 
-            string numeros = Pref("NumerosProvedorSMS");
+            string numeros = Phone.Pref("NumerosProvedorSMS");
             Preferences.Set("NumerosProvedorSMS", "", App.SHARED_NAME);
             try
             {
@@ -149,7 +147,7 @@ namespace MasterApp.Tests
         {
             var page = Prepared("INICIAR SECTOR");
             Phone.Click(page, "Enviar SMS");
-            int smsId = SMSRequestId(Phone.Outbox.Last().Value);
+            int smsId = Phone.SmsId(Phone.Outbox.Last().Value);
             string credencial = page.viewModel.Credencial;
 
             foreach (var sms in new[] { "Olá, tem uma chamada não atendida.", "{não é JSON}", "{\"SMSRequestId\":" + (smsId + 1000) + "}" })
@@ -165,8 +163,6 @@ namespace MasterApp.Tests
             Assert.Null(DataStore.GetUnfinishedServerRequest(page.viewModel.PlanoEquipaID));
             Assert.Contains("INICIAR SECTOR", Phone.Buttons(page));
         }
-
-        static int SMSRequestId(string sms) => System.Text.Json.JsonDocument.Parse(sms).RootElement.GetProperty("Id").GetInt32();
 
         [Fact]
         public void ThePlansPageOffersTheSectorsActionsByItsStateItsDayAndThePendingOrder()
