@@ -183,6 +183,13 @@ namespace MasterApp.Tests
             Assert.Equal("", editor.Text);
             Assert.Equal("ENVIAR OBSERVAÇÕES " + credencial + ": Porta fechada, no atendem", page.viewModel.TextRequest);
             Assert.Equal("PO", DataStore.GetUnfinishedServerRequest(page.viewModel.PlanoEquipaID).Command);
+
+            Phone.Click(page, "CANCELAR");
+            page.viewModel.SNEDataUltInicio = DateTime.Now;
+            page.viewModel.SNEEstado = EstadoServico.Iniciado;
+            Assert.Contains("MORADAS TERMINADAS", Phone.Buttons(page));
+            page.viewModel.SNEMoradasEstado = EstadoBooleano.Feito;
+            Assert.Contains("TERMINAR SECTOR", Phone.Buttons(page));
         }
 
         [Fact]

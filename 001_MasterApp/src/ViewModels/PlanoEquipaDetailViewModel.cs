@@ -108,7 +108,7 @@ namespace MasterApp.ViewModels
             {
                 if(SetProperty(ref planoEquipaFeito, value))
                 {
-                    
+                    OnPropertyChanged("IconEstado");
                 }
             }
         }
@@ -146,6 +146,7 @@ namespace MasterApp.ViewModels
                     OnPropertyChanged("VisibleTextSNEIniciar");
                     OnPropertyChanged("VisibleSNEParar");
                     OnPropertyChanged("VisibleSNETerminado");
+                    OnPropertyChanged("VisibleSNEMoradasTerminado");
                     OnPropertyChanged("IconEstado");
                 }
             }
@@ -157,8 +158,9 @@ namespace MasterApp.ViewModels
             {
                 if (SetProperty(ref sneMoradasEstado, value))
                 {
-                    OnPropertyChanged("VisibleSNE");
+                    OnPropertyChanged("VisibleSNEMoradas");
                     OnPropertyChanged("DescrSNEMoradasEstado");
+                    OnPropertyChanged("VisibleSNETerminado");
                     OnPropertyChanged("VisibleSNEMoradasTerminado");
                     OnPropertyChanged("IconEstado");
                 }
