@@ -256,7 +256,7 @@ namespace MasterApp.Tests
             Phone.Home();
             string credencial = Guid.NewGuid().ToString("N");
             DataStore.AddPlanoEquipa(Plan(credencial, modoTeste: true));
-            await Phone.MainPage.NavigateFromMenu(2);
+            await Phone.MainPage.NavigateFromMenu((int)MenuItemType.Preferencias);
             var switches = Phone.All<Switch>(Phone.Shown).ToArray();
             try
             {
@@ -269,7 +269,7 @@ namespace MasterApp.Tests
             }
             finally
             {
-                await Phone.MainPage.NavigateFromMenu(2);
+                await Phone.MainPage.NavigateFromMenu((int)MenuItemType.Preferencias);
                 switches[0].IsToggled = false;
                 switches[1].IsToggled = false;
             }
@@ -281,7 +281,7 @@ namespace MasterApp.Tests
         public async Task Job11_AboutShowsTheAppsVersion()
         {
             Phone.Home();
-            await Phone.MainPage.NavigateFromMenu(1);
+            await Phone.MainPage.NavigateFromMenu((int)MenuItemType.Sobre);
             Assert.Contains("Versão 1.0.16", Phone.All<Label>(Phone.Shown).Select(l => l.Text));
         }
 

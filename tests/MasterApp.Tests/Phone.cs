@@ -67,7 +67,7 @@ namespace MasterApp.Tests
             _ = App;
             while (App.NavigationProxy.ModalStack.Count > 0)
                 App.NavigationProxy.PopModalAsync().Wait();
-            MainPage.NavigateFromMenu(0).Wait();
+            MainPage.NavigateFromMenu((int)MenuItemType.PlanosEquipa).Wait();
             ((NavigationPage)MainPage.Detail).PopToRootAsync().Wait();
             return (PlanosEquipaPage)Shown;
         }

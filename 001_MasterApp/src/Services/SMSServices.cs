@@ -40,7 +40,7 @@ namespace MasterApp.Services
                         smsRequest.NumeroProvedorSMS = numeroProvedorSMS;
                         smsRequest.Date = request.Date;
                         smsRequest.ObjectId = request.ObjectId ;
-                        smsRequest.AppID = Preferences.Get("AppID", null, "MasterAppPreferences");
+                        smsRequest.AppID = Preferences.Get("AppID", null, App.SHARED_NAME);
                         // Throws if the build string is not an integer, and that is caught below
                         // as an unrecognised error.
                         smsRequest.AppVersion = int.Parse(AppInfo.BuildString);
@@ -48,7 +48,7 @@ namespace MasterApp.Services
                         smsRequest.GPSLongitude = 0;
                         smsRequest.Command = request.Command;
                         smsRequest.Data = request.Data;
-                        smsRequest.ModoTeste = bool.Parse(Preferences.Get("ModoTeste", null, "MasterAppPreferences"));
+                        smsRequest.ModoTeste = bool.Parse(Preferences.Get("ModoTeste", null, App.SHARED_NAME));
                         // The SMS record is stored before sending, which is how the provider is
                         // marked as tried. It is deleted again only if the send throws.
                         DataStore.AddSMSRequest(smsRequest);
@@ -58,7 +58,7 @@ namespace MasterApp.Services
                         {
                             // When TesteSMS is true, the message is written to the debug output
                             // instead and still counts as sent.
-                            bool podeEscreverSMS = bool.Parse(Preferences.Get("TesteSMS", null, "MasterAppPreferences"));
+                            bool podeEscreverSMS = bool.Parse(Preferences.Get("TesteSMS", null, App.SHARED_NAME));
                             if (!podeEscreverSMS)
                             {
                                 smsMessenger.SendSmsInBackground(smsRequest.NumeroProvedorSMS, mensagem);

@@ -240,7 +240,7 @@ namespace MasterApp.ViewModels
         /// <summary>
         /// bool.Parse throws if the ModoTeste preference is missing or not "True"/"False".
         /// </summary>
-        public bool ModoTesteAtivo => bool.Parse(Preferences.Get("ModoTeste", null, "MasterAppPreferences"));
+        public bool ModoTesteAtivo => bool.Parse(Preferences.Get("ModoTeste", null, App.SHARED_NAME));
 
         public int RequestId { get; set; }
         public bool RequestPrepared 
@@ -370,7 +370,7 @@ namespace MasterApp.ViewModels
         /// Seconds to wait for a reply before the request counts as delayed. That is 120 while
         /// untried providers remain and 300 after all of them were used.
         /// </summary>
-        public int RequestTimeToWait => RequestSMSSentThruAllProviders ? 300 : 120;
+        public int RequestTimeToWait => RequestSMSSentThruAllProviders ? App.TEMPO_REENVIO_SMS : App.TEMPO_ENVIO_SMS;
 
         public bool VisibleButtonCancelar => RequestPrepared && !RequestSent;
         /// <summary>
@@ -416,7 +416,7 @@ namespace MasterApp.ViewModels
                 RequestId = unfinishedServerRequest.Id;
                 RequestPrepared = true;
                 RequestSMSLastSentDate = DataStore.GetServerRequestLastSMSSentDate(unfinishedServerRequest.Id);
-                RequestSMSSentThruAllProviders = DataStore.GetRequestSentThruAllProviders(unfinishedServerRequest.Id, Preferences.Get("NumerosProvedorSMS", null, "MasterAppPreferences"));
+                RequestSMSSentThruAllProviders = DataStore.GetRequestSentThruAllProviders(unfinishedServerRequest.Id, Preferences.Get("NumerosProvedorSMS", null, App.SHARED_NAME));
                 // Example: with a last send at 10:00 and a 120 second wait, the request is delayed
                 // from 10:02 onward. This is evaluated only on reset, not by a timer.
                 RequestDelayed = RequestSMSLastSentDate.HasValue && RequestSMSLastSentDate.Value.AddSeconds(RequestTimeToWait) < DateTime.Now;
@@ -480,7 +480,7 @@ namespace MasterApp.ViewModels
             // Throws if no unfinished request exists, so the caller must have prepared one first.
             ServerRequest serverRequest = DataStore.GetUnfinishedServerRequest(PlanoEquipaID);
             string erro = "";
-            string provedor = DataStore.GetNextSMSProvider(serverRequest.Id, Preferences.Get("NumerosProvedorSMS", null, "MasterAppPreferences"));
+            string provedor = DataStore.GetNextSMSProvider(serverRequest.Id, Preferences.Get("NumerosProvedorSMS", null, App.SHARED_NAME));
             if (provedor != null)
             {
                 erro = await SMSServices.SendRequest(serverRequest, provedor);
@@ -495,7 +495,7 @@ namespace MasterApp.ViewModels
                 // The send time and the provider-exhaustion flag are updated only when there is no
                 // error, so a failed send keeps the earlier wait state.
                 RequestSMSLastSentDate = DateTime.Now;
-                RequestSMSSentThruAllProviders = DataStore.GetRequestSentThruAllProviders(serverRequest.Id, Preferences.Get("NumerosProvedorSMS", null, "MasterAppPreferences"));
+                RequestSMSSentThruAllProviders = DataStore.GetRequestSentThruAllProviders(serverRequest.Id, Preferences.Get("NumerosProvedorSMS", null, App.SHARED_NAME));
                 RequestDelayed = false;
             }
 

@@ -55,7 +55,7 @@ namespace MasterApp.ViewModels
                 App.PlanoEquipaDetailPages.Clear();
                 PlanoEquipaDetailViewModels.Clear();
                 // Only plans matching the current test-mode setting are listed, newest Id first.
-                bool modoTeste = bool.Parse(Preferences.Get("ModoTeste", null, "MasterAppPreferences"));
+                bool modoTeste = bool.Parse(Preferences.Get("ModoTeste", null, App.SHARED_NAME));
                 IOrderedEnumerable<PlanoEquipa> planosEquipa = DataStore.GetPlanosEquipaByModoTeste(modoTeste).OrderByDescending(p => p.Id);
                 foreach (PlanoEquipa p in planosEquipa)
                 {

@@ -9,23 +9,23 @@ namespace MasterApp.ViewModels
     {
         public bool TesteSMS
         {
-            get => bool.Parse(Preferences.Get("TesteSMS", null, "MasterAppPreferences"));
+            get => bool.Parse(Preferences.Get("TesteSMS", null, App.SHARED_NAME));
             set
             {
                 if (TesteSMS == value)
                     return;
-                Preferences.Set("TesteSMS", value.ToString(), "MasterAppPreferences");
+                Preferences.Set("TesteSMS", value.ToString(), App.SHARED_NAME);
                 OnPropertyChanged("TesteSMS");
             }
         }
         public bool ModoTeste
         {
-            get => bool.Parse(Preferences.Get("ModoTeste", null, "MasterAppPreferences"));
+            get => bool.Parse(Preferences.Get("ModoTeste", null, App.SHARED_NAME));
             set
             {
                 if (ModoTeste == value)
                     return;
-                Preferences.Set("ModoTeste", value.ToString(), "MasterAppPreferences");
+                Preferences.Set("ModoTeste", value.ToString(), App.SHARED_NAME);
                 // Switching test mode changes which plans are shown, so the cached detail pages
                 // are discarded.
                 App.PlanoEquipaDetailPages.Clear();

@@ -7,6 +7,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MasterAppLib.Model;
+using MasterApp.Model;
 
 namespace MasterApp.Views
 {
@@ -20,7 +21,7 @@ namespace MasterApp.Views
             InitializeComponent();
 
             MasterBehavior = MasterBehavior.Popover;
-            MenuPages.Add(0, (NavigationPage)Detail);
+            MenuPages.Add((int)MenuItemType.PlanosEquipa, (NavigationPage)Detail);
 
             MessagingCenter.Subscribe<object, string>(this, "SMSReceived", (sender,arg) => {
                 SMSRecebido(sender,arg);
@@ -33,13 +34,13 @@ namespace MasterApp.Views
             {
                 switch (id)
                 {
-                    case 0:
+                    case (int)MenuItemType.PlanosEquipa:
                         MenuPages.Add(id, new NavigationPage(new PlanosEquipaPage()));
                         break;
-                    case 2:
+                    case (int)MenuItemType.Preferencias:
                         MenuPages.Add(id, new NavigationPage(new PreferencesPage()));
                         break;
-                    case 1:
+                    case (int)MenuItemType.Sobre:
                         MenuPages.Add(id, new NavigationPage(new AboutPage()));
                         break;
                 }
@@ -121,7 +122,7 @@ namespace MasterApp.Views
             }
 
             // Atualizar página de planos
-            var rootPage = (NavigationPage)MenuPages[0];
+            var rootPage = MenuPages[(int)MenuItemType.PlanosEquipa];
             var plansPage = (PlanosEquipaPage)rootPage.RootPage;
             plansPage.RefrescarFiltros();
         }

@@ -30,7 +30,7 @@ namespace MasterApp.Views
         {
             InitializeComponent ();
 
-            modoTeste = Boolean.Parse(Preferences.Get("ModoTeste", null, "MasterAppPreferences"));
+            modoTeste = Boolean.Parse(Preferences.Get("ModoTeste", null, App.SHARED_NAME));
 
             BindingContext = viewModel = new PlanosEquipaViewModel();
 
@@ -46,7 +46,7 @@ namespace MasterApp.Views
         {
             base.OnAppearing();
 
-            Boolean modoTeste = Boolean.Parse(Preferences.Get("ModoTeste", null, "MasterAppPreferences"));
+            Boolean modoTeste = Boolean.Parse(Preferences.Get("ModoTeste", null, App.SHARED_NAME));
 
             if (this.modoTeste != modoTeste)
             {
@@ -252,13 +252,13 @@ namespace MasterApp.Views
 
                 if (planoEquipaQRCode.NumeroSerieNumerosSMS != null)
                 {
-                    int iNumSerieNumerosProvedorSMS = int.Parse(Preferences.Get("NumSerieNumerosProvedorSMS", "0", "MasterAppPreferences"));
+                    int iNumSerieNumerosProvedorSMS = int.Parse(Preferences.Get("NumSerieNumerosProvedorSMS", "0", App.SHARED_NAME));
                     int iNumSerieNumerosSMS = int.Parse(planoEquipaQRCode.NumeroSerieNumerosSMS);
 
                     if (iNumSerieNumerosProvedorSMS < iNumSerieNumerosSMS)
                     {
-                        Preferences.Set("NumSerieNumerosProvedorSMS", iNumSerieNumerosSMS.ToString(), "MasterAppPreferences");
-                        Preferences.Set("NumerosProvedorSMS", planoEquipaQRCode.NumerosSMS, "MasterAppPreferences");
+                        Preferences.Set("NumSerieNumerosProvedorSMS", iNumSerieNumerosSMS.ToString(), App.SHARED_NAME);
+                        Preferences.Set("NumerosProvedorSMS", planoEquipaQRCode.NumerosSMS, App.SHARED_NAME);
                     }
                 }
 
