@@ -67,7 +67,7 @@ namespace MasterApp
                 Preferences.Set("ModoTeste", false.ToString(), SHARED_NAME);
             }
 
-			DataStore.DeleteOldPlanosEqiupa();
+			DataStore.DeleteOldPlanosEquipa();
 			MainPage = new MainPage();
 		}
 

@@ -58,7 +58,7 @@ namespace MasterApp.Tests
             DateTime nunca = new DateTime(0), antes = DateTime.Now.AddMonths(-2).AddDays(-1), depois = DateTime.Now.AddMonths(-2).AddDays(1);
             var planos = new[] { Add(antes, DateTime.Now), Add(depois, antes), Add(nunca, antes), Add(nunca, depois) };
 
-            DataStore.DeleteOldPlanosEqiupa();
+            DataStore.DeleteOldPlanosEquipa();
 
             Assert.Equal(new[] { false, true, false, true }, planos.Select(p => DataStore.GetPlanoEquipa(p.Id) != null));
             Assert.Equal(2, planos.Sum(p => DataStore.InitializeDatabase().Table<PlanoEquipaSM>().Count(sm => sm.PlanoEquipaId == p.Id)));

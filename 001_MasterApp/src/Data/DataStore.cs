@@ -239,7 +239,7 @@ namespace MasterApp.Data
                     database.Table<PlanoEquipaSM>().Where(sm => sm.PlanoEquipaId == planoEquipa.Id));
         }
 
-        public static void DeleteOldPlanosEqiupa()
+        public static void DeleteOldPlanosEquipa()
         {
             // DateTime(0) is the date that counts as "never started". Plans with that date expire
             // by CreationDate instead. Either way, the cutoff is now minus two months, for example

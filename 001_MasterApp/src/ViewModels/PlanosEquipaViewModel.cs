@@ -59,8 +59,7 @@ namespace MasterApp.ViewModels
                 IOrderedEnumerable<PlanoEquipa> planosEquipa = DataStore.GetPlanosEquipaByModoTeste(modoTeste).OrderByDescending(p => p.Id);
                 foreach (PlanoEquipa p in planosEquipa)
                 {
-                    PlanoEquipaDetailViewModel vm1 = new PlanoEquipaDetailViewModel(p);
-                    PlanoEquipaDetailViewModels.Add(vm1);
+                    PlanoEquipaDetailViewModels.Add(new PlanoEquipaDetailViewModel(p));
                 }
             }
             catch (Exception ex)

@@ -101,7 +101,7 @@ namespace MasterApp.Views
 
         private async void Temporizador(int requestId, int seconds)
         {
-            await Task.Delay((int)seconds * 1000);
+            await Task.Delay(seconds * 1000);
 
             // Only the request still prepared under the same id is flagged. A timer left from a
             // cancelled or replaced request finds another id or no prepared request and does

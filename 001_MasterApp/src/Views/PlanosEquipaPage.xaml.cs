@@ -227,13 +227,13 @@ namespace MasterApp.Views
 
         private PlanoEquipaQRCode TryParseQRCode(string resultText, out string erro)
         {
-            string erro1 = "Este QRCode não é válido.";
+            string erroQRCodeInvalido = "Este QRCode não é válido.";
 
-            string[] s = resultText.Split(':');
+            string[] partes = resultText.Split(':');
 
-            if (s.Length < 3 || (s[0] != "M-PE") || !int.TryParse(s[1], out int formatIdQRCode))
+            if (partes.Length < 3 || (partes[0] != "M-PE") || !int.TryParse(partes[1], out int formatIdQRCode))
             {
-                erro = erro1;
+                erro = erroQRCodeInvalido;
                 return null;
             }
 
@@ -244,11 +244,11 @@ namespace MasterApp.Views
                 return null;
             }
 
-            string s1 = string.Join(":", s.Skip(2));
+            string json = string.Join(":", partes.Skip(2));
 
             try
             {
-                PlanoEquipaQRCode planoEquipaQRCode = PlanoEquipaQRCode.Deserialize(s1);
+                PlanoEquipaQRCode planoEquipaQRCode = PlanoEquipaQRCode.Deserialize(json);
 
                 if (planoEquipaQRCode.NumeroSerieNumerosSMS != null)
                 {
@@ -267,7 +267,7 @@ namespace MasterApp.Views
             }
             catch
             {
-                erro = erro1;
+                erro = erroQRCodeInvalido;
                 return null;
             }
         }
