@@ -35,7 +35,7 @@ namespace MasterApp.Tests
             ((SfListView)page.FindByName(list)).DataSource.DisplayItems.Cast<PlanoEquipaDetailViewModel>().Select(p => p.Credencial).ToArray();
 
         [Fact]
-        public async Task Job01_StartCreatesTheDatabaseAndDefaultsOnceShowsThePlansAndStartsAppCenter()
+        public async Task StartCreatesTheDatabaseAndDefaultsOnceShowsThePlansAndStartsAppCenter()
         {
             Phone.Home();
             Assert.IsType<MenuPage>(Phone.MainPage.Master);
@@ -63,7 +63,7 @@ namespace MasterApp.Tests
         }
 
         [Fact]
-        public void Job02_StartOnAVersion1DatabaseUpgradesItAndRelinksChildrenAndRequests()
+        public void StartOnAVersion1DatabaseUpgradesItAndRelinksChildrenAndRequests()
         {
             string folder = Phone.OldDatabase("PlanoEquipaID", db =>
             {
@@ -86,7 +86,7 @@ namespace MasterApp.Tests
         }
 
         [Fact]
-        public void Job03_TheMenuOpensEachPage()
+        public void TheMenuOpensEachPage()
         {
             Phone.Home();
             var menu = (ListView)Phone.MainPage.Master.FindByName("ListViewMenu");
@@ -102,7 +102,7 @@ namespace MasterApp.Tests
         }
 
         [Fact]
-        public void Job04_ThePlansListShowsThePlansOfTheModeInTheirTabsNewestFirst()
+        public void ThePlansListShowsThePlansOfTheModeInTheirTabsNewestFirst()
         {
             var home = Phone.Home();
             string id = Guid.NewGuid().ToString("N");
@@ -121,7 +121,7 @@ namespace MasterApp.Tests
         }
 
         [Fact]
-        public void Job05_AQRCodeAddsAPlanWithItsStreetMarketingsOnce()
+        public void AQRCodeAddsAPlanWithItsStreetMarketingsOnce()
         {
             string numeros = Phone.Pref("NumerosProvedorSMS"), serie = Phone.Pref("NumSerieNumerosProvedorSMS");
             try
@@ -146,7 +146,7 @@ namespace MasterApp.Tests
         }
 
         [Fact]
-        public void Job06_APlanOpensFromTheListOnTheSamePageEachTime()
+        public void APlanOpensFromTheListOnTheSamePageEachTime()
         {
             Phone.Home();
             string credencial = Guid.NewGuid().ToString("N");
@@ -161,7 +161,7 @@ namespace MasterApp.Tests
         }
 
         [Fact]
-        public void Job07_AnOrderIsPreparedOnThePlansPageAndCancelled()
+        public void AnOrderIsPreparedOnThePlansPageAndCancelled()
         {
             var page = Phone.NewPlan();
             string credencial = page.viewModel.Credencial;
@@ -193,7 +193,7 @@ namespace MasterApp.Tests
         }
 
         [Fact]
-        public void Job08_AnOrderIsSentThroughTheNextProviderAfterEachWait()
+        public void AnOrderIsSentThroughTheNextProviderAfterEachWait()
         {
             var page = Phone.NewPlan();
             string credencial = page.viewModel.Credencial;
@@ -229,7 +229,7 @@ namespace MasterApp.Tests
         }
 
         [Fact]
-        public void Job09_TheReplySmsEndsTheOrderAndUpdatesThePlanItsPageAndTheList()
+        public void TheReplySmsEndsTheOrderAndUpdatesThePlanItsPageAndTheList()
         {
             var page = Phone.NewPlan();
             int planoId = page.viewModel.PlanoEquipaID;
@@ -251,7 +251,7 @@ namespace MasterApp.Tests
         }
 
         [Fact]
-        public async Task Job10_ThePreferencesSwitchAndKeepTheModesAndTheTestModeListsItsOwnPlans()
+        public async Task ThePreferencesSwitchAndKeepTheModesAndTheTestModeListsItsOwnPlans()
         {
             Phone.Home();
             string credencial = Guid.NewGuid().ToString("N");
@@ -278,7 +278,7 @@ namespace MasterApp.Tests
         }
 
         [Fact]
-        public async Task Job11_AboutShowsTheAppsVersion()
+        public async Task AboutShowsTheAppsVersion()
         {
             Phone.Home();
             await Phone.MainPage.NavigateFromMenu((int)MenuItemType.Sobre);
@@ -286,7 +286,7 @@ namespace MasterApp.Tests
         }
 
         [Fact]
-        public void Job12_APushNotificationGoesToTheDebugOutput()
+        public void APushNotificationGoesToTheDebugOutput()
         {
             Phone.Home();
             string output = Phone.Output(() => Push.Deliver(new PushNotificationReceivedEventArgs

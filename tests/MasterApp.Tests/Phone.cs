@@ -31,6 +31,9 @@ namespace MasterApp.Tests
         {
             System.Console.SetOut(TextWriter.Synchronized(console));
             AndroidHost.Phone.Start(DataFolder);
+            // The start ends when AppCenter has written its install id, which it does on its own.
+            string installId = Microsoft.AppCenter.AppCenter.GetInstallIdAsync().Result.ToString();
+            SpinWait.SpinUntil(() => console.ToString().Contains(installId), TimeSpan.FromSeconds(10));
             return (App)Application.Current;
         });
 
@@ -40,7 +43,11 @@ namespace MasterApp.Tests
         public static string Console => console.ToString();
         public static IList<KeyValuePair<string, string>> Outbox => Plugin.Messaging.CrossMessaging.Current.SmsMessenger.Outbox;
 
-        public static string Pref(string key) => Xamarin.Essentials.Preferences.Get(key, null, App.SHARED_NAME);
+        public static string Pref(string key)
+        {
+            _ = App;
+            return Xamarin.Essentials.Preferences.Get(key, null, App.SHARED_NAME);
+        }
 
         /// <summary>The Id of the SMS request that an SMS sent carries, which the reply quotes.</summary>
         public static int SmsId(string sms) => System.Text.Json.JsonDocument.Parse(sms).RootElement.GetProperty("Id").GetInt32();

@@ -67,6 +67,7 @@ namespace MasterApp.Tests
         [Fact]
         public void AQRCodeThatIsNotAPlanOrIsTooNewOrACameraRefusedAddsNothing()
         {
+            Phone.Home();
             int planos = DataStore.GetPlanosEquipa().Count();
             foreach (var (code, erro) in new[]
             {
